@@ -1,0 +1,7 @@
+internal static class Program
+{
+    static int Main(string[] args)
+    {
+        return Module1.main(args);
+    }
+}

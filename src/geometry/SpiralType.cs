@@ -1,0 +1,7 @@
+namespace geometry;
+
+internal enum SpiralType : sbyte
+{
+    Clothoid,
+    Invalid,
+}

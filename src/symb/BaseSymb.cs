@@ -1,0 +1,11 @@
+namespace symb;
+
+internal class BaseSymb
+{
+    internal Level Level { get; init; }
+}
+
+internal sealed class Level
+{
+    internal uint Id { get; init; }
+}
