@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using layer;
+using symb;
 
 namespace icm;
 
@@ -10,8 +13,34 @@ internal sealed class Controller
     /// </summary>
     internal string TableFile { get; set; }
 
-    internal Dictionary<string, layer.Layer> importTable()
+    /// <summary>
+    /// Reads the layer table, one layer a line: its name and the levels of its point, polyline and
+    /// area symbology, "-" for one it lacks. A name alone is mapped to no layer; "#" starts a comment.
+    /// </summary>
+    internal Dictionary<string, Layer> importTable()
     {
-        throw new NotImplementedException();
+        var table = new Dictionary<string, Layer>();
+        foreach (string line in File.ReadLines(TableFile))
+        {
+            switch (line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
+            {
+                case [] or [['#', ..], ..]:
+                    break;
+                case [var name]:
+                    table.Add(name, null);
+                    break;
+                case [var name, var point, var polyLine, var area]:
+                    table.Add(name, new Layer { Name = name, PointSymb = Symb(point), PolyLineSymb = Symb(polyLine), AreaSymb = Symb(area) });
+                    break;
+                default:
+                    throw new FormatException($"Bad line in {TableFile}: {line}");
+            }
+        }
+        return table;
+    }
+
+    static BaseSymb Symb(string level)
+    {
+        return level == "-" ? null : new BaseSymb { Level = new Level { Id = uint.Parse(level) } };
     }
 }

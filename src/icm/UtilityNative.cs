@@ -1,4 +1,3 @@
-using System;
 using tps.ie;
 
 namespace icm;
@@ -15,8 +14,16 @@ internal static unsafe partial class UtilityNative
 
     internal static int bip, bov;
 
+    /// <summary>
+    /// A new draw entry for the layer: its name, the level of its first present symbology (0 when
+    /// none) and whether it uses the default level.
+    /// </summary>
     internal static DexDraw* cuf(layer.Layer lay)
     {
-        throw new NotImplementedException();
+        DexDraw* draw = New<DexDraw>();
+        draw->name = Text(lay.Name);
+        draw->level = (Module1.GetLevel(lay.PointSymb) ?? Module1.GetLevel(lay.PolyLineSymb) ?? Module1.GetLevel(lay.AreaSymb))?.Id ?? 0U;
+        draw->isDefault = Module1.UsesDefaultLevel(lay) ? (byte)1 : (byte)0;
+        return draw;
     }
 }

@@ -1,11 +1,22 @@
 using System;
+using tps.ie;
+using static icm.UtilityNative;
 
 namespace geometry.ieimport;
 
-internal sealed class ImportCommand(string file) : handler.Command
+/// <summary>
+/// Builds the draw dictionary from the layer table and writes its entries and its count.
+/// </summary>
+internal sealed unsafe class ImportCommand(string file) : handler.Command
 {
     internal override void op_FunctionCall()
     {
-        throw new NotImplementedException();
+        controller.TableFile = file;
+        DexDrawDictionary* dict = Module1.CreateDrawDictionary(controller, DexParsersLoader.Load(null));
+        for (DexDraw* draw = dict->first; draw != null; draw = draw->next)
+        {
+            Console.WriteLine($"draw {Module1.toGCString(&draw->name)} {draw->level}{(draw == dqu(dict) ? " default" : "")}");
+        }
+        Console.WriteLine($"count {dxx(dict)}");
     }
 }
