@@ -12,18 +12,26 @@ public class MainTests
     /// </summary>
     internal static (int, string, string) Run(params string[] args)
     {
-        long logged = File.Exists(icm.Log.FileName) ? new FileInfo(icm.Log.FileName).Length : 0;
         TextWriter output = Console.Out;
         var written = new StringWriter();
         Console.SetOut(written);
         try
         {
-            return (Module1.main(args), written.ToString(), File.ReadAllText(icm.Log.FileName)[(int)logged..]);
+            int result = 0;
+            string log = Logged(() => result = Module1.main(args));
+            return (result, written.ToString(), log);
         }
         finally
         {
             Console.SetOut(output);
         }
+    }
+
+    internal static string Logged(Action action)
+    {
+        long logged = File.Exists(icm.Log.FileName) ? new FileInfo(icm.Log.FileName).Length : 0;
+        action();
+        return File.ReadAllText(icm.Log.FileName)[(int)logged..];
     }
 
     [Fact]
