@@ -943,12 +943,12 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// self is cleared first, so when self and h are the same object the handle survives the move.
+    /// The handle is read before h is cleared, so when self and h are the same object the handle
+    /// survives the move.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal ATL.CEvent* MoveHandle(ATL.CEvent* self, ATL.CEvent* h)
     {
-        *(void**)self = null;
         void* m_h = *(void**)h;
         *(void**)h = null;
         *(void**)self = m_h;
@@ -958,7 +958,6 @@ internal unsafe partial class Module1
     [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal ATL.CMutex* MoveHandle(ATL.CMutex* self, ATL.CMutex* h)
     {
-        *(void**)self = null;
         void* m_h = *(void**)h;
         *(void**)h = null;
         *(void**)self = m_h;
@@ -968,7 +967,6 @@ internal unsafe partial class Module1
     [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal ATL.CSemaphore* MoveHandle(ATL.CSemaphore* self, ATL.CSemaphore* h)
     {
-        *(void**)self = null;
         void* m_h = *(void**)h;
         *(void**)h = null;
         *(void**)self = m_h;
