@@ -1,21 +1,13 @@
-using System.IO;
 using layer;
 using symb;
 using Xunit;
 
 public class ImportTests
 {
-    static string Table(string text)
-    {
-        string file = Path.GetTempFileName();
-        File.WriteAllText(file, text);
-        return file;
-    }
-
     [Fact]
     public void ImportListsOneDefaultEntryAndSkipsNullLayers()
     {
-        (int result, string output, _) = MainTests.Run("import", Table("Road 64 64 -\nKerb - 64 -\nFence - 10 10\nGhost\n"));
+        (int result, string output, _) = MainTests.Run("import", MainTests.TempFile("Road 64 64 -\nKerb - 64 -\nFence - 10 10\nGhost\n"));
         Assert.Equal(0, result);
         Assert.Equal("draw Road 64 default\ndraw Fence 10\ncount 1\n", output.Replace("\r", ""));
     }
@@ -31,7 +23,7 @@ public class ImportTests
     [Fact]
     public void BadLevelFailsAndIsLogged()
     {
-        (int result, _, string log) = MainTests.Run("import", Table("Road 64 high -\n"));
+        (int result, _, string log) = MainTests.Run("import", MainTests.TempFile("Road 64 high -\n"));
         Assert.Equal(1, result);
         Assert.Contains("FormatException", log);
     }

@@ -27,6 +27,13 @@ public class MainTests
         }
     }
 
+    internal static string TempFile(string text)
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, text);
+        return file;
+    }
+
     internal static string Logged(Action action)
     {
         long logged = File.Exists(icm.Log.FileName) ? new FileInfo(icm.Log.FileName).Length : 0;

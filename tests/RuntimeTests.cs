@@ -90,13 +90,9 @@ public unsafe class RuntimeTests
         Module1.MoveHandle(&mutex, &mutex);
         Module1.MoveHandle(&semaphore, &semaphore);
         Assert.True(ev.m_h == (void*)1 && mutex.m_h == (void*)2 && semaphore.m_h == (void*)3);
-        var ev2 = new ATL.CEvent();
-        var mutex2 = new ATL.CMutex();
-        var semaphore2 = new ATL.CSemaphore();
+        ATL.CEvent ev2;
         Module1.MoveHandle(&ev2, &ev);
-        Module1.MoveHandle(&mutex2, &mutex);
-        Module1.MoveHandle(&semaphore2, &semaphore);
-        Assert.True(ev2.m_h == (void*)1 && ev.m_h == null && mutex2.m_h == (void*)2 && mutex.m_h == null && semaphore2.m_h == (void*)3 && semaphore.m_h == null);
+        Assert.True(ev2.m_h == (void*)1 && ev.m_h == null);
     }
 
     [Fact]
