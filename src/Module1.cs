@@ -634,10 +634,6 @@ internal unsafe partial class Module1
                     if (dqu(result) == null)
                     {
                         dza(result, cuf(value));
-                        // Takes the count back by one right after the shared default entry is
-                        // added, so that entry is not counted with the layers that have their own
-                        // level.
-                        dyz(result, dxx(result) - 1);
                     }
                 }
                 else

@@ -280,10 +280,5 @@ namespace icm
         {
             return dict->count;
         }
-
-        internal static void dyz(DexDrawDictionary* dict, int count)
-        {
-            dict->count = count;
-        }
     }
 }

@@ -9,7 +9,7 @@ public class ImportTests
     {
         (int result, string output, _) = MainTests.Run("import", MainTests.TempFile("Road 64 64 -\nKerb - 64 -\nFence - 10 10\nGhost\n"));
         Assert.Equal(0, result);
-        Assert.Equal("draw Road 64 default\ndraw Fence 10\ncount 1\n", output.Replace("\r", ""));
+        Assert.Equal("draw Road 64 default\ndraw Fence 10\ncount 2\n", output.Replace("\r", ""));
     }
 
     [Fact]
