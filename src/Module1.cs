@@ -322,7 +322,7 @@ internal unsafe partial class Module1
         boost.detail.sp_counted_base* counted = self->pi_;
         if (counted != null)
         {
-            crr(counted);
+            release(counted);
         }
     }
 
@@ -395,7 +395,7 @@ internal unsafe partial class Module1
         void* ptr;
         if (_Bytes >= 4096UL)
         {
-            ptr = csh(_Bytes);
+            ptr = _Allocate_manually_vector_aligned(_Bytes);
         }
         else if (_Bytes != 0UL)
         {
@@ -431,11 +431,11 @@ internal unsafe partial class Module1
         if (9223372036854775807UL < _Count)
         {
             val = ulong.MaxValue;
-            ptr = csh(val);
+            ptr = _Allocate_manually_vector_aligned(val);
         }
         else if (val >= 4096UL)
         {
-            ptr = csh(val);
+            ptr = _Allocate_manually_vector_aligned(val);
         }
         else if (val != 0UL)
         {
@@ -788,7 +788,7 @@ internal unsafe partial class Module1
     {
         uint value;
         int hr = 0;
-        if (dzw((_RTL_CRITICAL_SECTION*)self, 0U, 0U) == 0)
+        if (InitializeCriticalSectionEx((_RTL_CRITICAL_SECTION*)self, 0U, 0U) == 0)
         {
             value = GetLastError();
             uint value2 = (int)value > 0 ? (value & 65535U | 2147942400U) : value;
@@ -1053,7 +1053,7 @@ internal unsafe partial class Module1
 
     static internal boost.exception_detail.nq* CopyInfoContainerRef(boost.exception_detail.nq* self, boost.exception_detail.nq* x)
     {
-        deq(self, *(boost.exception_detail.error_info_container**)x);
+        adopt(self, *(boost.exception_detail.error_info_container**)x);
         return self;
     }
 
@@ -1077,12 +1077,12 @@ internal unsafe partial class Module1
 
     static internal void FreeBuffer(msclr.interop.details.nr* self)
     {
-        dwf(self->m_ptr);
+        DeleteArray(self->m_ptr);
     }
 
     static internal msclr.interop.details.nr* AllocateBuffer(msclr.interop.details.nr* self, ulong _size)
     {
-        self->m_ptr = (sbyte*)ead(_size);
+        self->m_ptr = (sbyte*)NewArray(_size);
         return self;
     }
 
@@ -1146,7 +1146,7 @@ internal unsafe partial class Module1
         void* ptr6;
         if (_Count >= 4096UL)
         {
-            ptr6 = csh(_Count);
+            ptr6 = _Allocate_manually_vector_aligned(_Count);
         }
         else if (_Count != 0UL)
         {
@@ -1277,12 +1277,12 @@ internal unsafe partial class Module1
 
     static internal void ThrowOutOfMemory()
     {
-        cwp(-2147024882);
+        AtlThrow(-2147024882);
     }
 
     static internal void CopyChars(char* pchDest, ulong nDestLen, char* pchSrc, int nChars)
     {
-        cuh((void*)pchDest, nDestLen * 2UL, (void*)pchSrc, (ulong)nChars * 2UL);
+        memcpy_s((void*)pchDest, nDestLen * 2UL, (void*)pchSrc, (ulong)nChars * 2UL);
     }
 
     static internal std.qz* GetValue(std.qy* self)

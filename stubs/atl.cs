@@ -53,7 +53,7 @@ namespace icm
 
         internal static ATL.CAtlStringMgr* stringManager;
 
-        internal static void cwp(int hr)
+        internal static void AtlThrow(int hr)
         {
             throw Marshal.GetExceptionForHR(hr);
         }
@@ -83,11 +83,11 @@ namespace icm
         /// A checked copy: when count does not fit in dstSize nothing is copied and E_INVALIDARG is
         /// raised.
         /// </summary>
-        internal static void cuh(void* dst, ulong dstSize, void* src, ulong count)
+        internal static void memcpy_s(void* dst, ulong dstSize, void* src, ulong count)
         {
             if (count > dstSize)
             {
-                cwp(-2147024809);
+                AtlThrow(-2147024809);
             }
             Buffer.MemoryCopy(src, dst, dstSize, count);
         }

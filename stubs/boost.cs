@@ -46,7 +46,7 @@ namespace icm
         /// Releases one use: the last frees the owned object and drops the weak count, whose last
         /// frees the count block.
         /// </summary>
-        internal static void crr(boost.detail.sp_counted_base* counted)
+        internal static void release(boost.detail.sp_counted_base* counted)
         {
             if (--counted->use_count_ == 0)
             {
@@ -59,7 +59,7 @@ namespace icm
             }
         }
 
-        internal static void deq(boost.exception_detail.nq* self, boost.exception_detail.error_info_container* container)
+        internal static void adopt(boost.exception_detail.nq* self, boost.exception_detail.error_info_container* container)
         {
             self->px_ = container;
             if (container != null)

@@ -10,12 +10,12 @@ namespace icm
 {
     internal static unsafe partial class UtilityNative
     {
-        internal static void* ead(ulong size)
+        internal static void* NewArray(ulong size)
         {
             return NativeMemory.Alloc((nuint)size);
         }
 
-        internal static void dwf(sbyte* buffer)
+        internal static void DeleteArray(sbyte* buffer)
         {
             NativeMemory.Free(buffer);
         }

@@ -41,7 +41,7 @@ namespace icm
         /// <summary>
         /// The large-block allocator: a size that can't be had throws OutOfMemoryException.
         /// </summary>
-        internal static void* csh(ulong size)
+        internal static void* _Allocate_manually_vector_aligned(ulong size)
         {
             return NativeMemory.Alloc((nuint)size);
         }

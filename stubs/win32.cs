@@ -45,7 +45,7 @@ namespace icm
             return 1;
         }
 
-        internal static int dzw(_RTL_CRITICAL_SECTION* cs, uint spinCount, uint flags)
+        internal static int InitializeCriticalSectionEx(_RTL_CRITICAL_SECTION* cs, uint spinCount, uint flags)
         {
             *cs = new _RTL_CRITICAL_SECTION { LockCount = -1, SpinCount = spinCount };
             return 1;
