@@ -109,7 +109,7 @@ internal unsafe partial class Module1
         dtn((DexVerticalAlignment*)self);
     }
 
-    static internal DexBreakline* BreaklinePtr(boost.cq* self)
+    static internal DexBreakline* BreaklinePtr(boost.shared_ptr<DexBreakline>* self)
     {
         return *(DexBreakline**)self;
     }
@@ -219,7 +219,7 @@ internal unsafe partial class Module1
         cqt(_Al, _Ptr, arg);
     }
 
-    static internal boost.detail.sp_any_pointer* ConstructAnyPointer(boost.detail.sp_any_pointer* self, boost.cq* other)
+    static internal boost.detail.sp_any_pointer* ConstructAnyPointer(boost.detail.sp_any_pointer* self, boost.shared_ptr<DexBreakline>* other)
     {
         return self;
     }
@@ -229,7 +229,7 @@ internal unsafe partial class Module1
         return self;
     }
 
-    static internal void PointerConstruct(boost.cq* ppx, DexBreakline* p)
+    static internal void PointerConstruct(boost.shared_ptr<DexBreakline>* ppx, DexBreakline* p)
     {
         boost.detail.sp_any_pointer x15;
         boost.detail.sp_any_pointer x14 = default(boost.detail.sp_any_pointer);
@@ -1015,13 +1015,13 @@ internal unsafe partial class Module1
     [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal TObjIds* AssignVector(TObjIds* self, TObjIds* aOther)
     {
-        del((std.ll*)self, (std.ll*)aOther);
+        del((std.vector<int>*)self, (std.vector<int>*)aOther);
         return self;
     }
 
     static internal void DestroyVector(ka* self)
     {
-        dek((std.ll*)self);
+        dek((std.vector<int>*)self);
     }
 
     static internal void Destroy(CGenericIp* self)
@@ -1034,7 +1034,7 @@ internal unsafe partial class Module1
         return self->m_val;
     }
 
-    static internal void DestroyVector(std.ll* self)
+    static internal void DestroyVector(std.vector<int>* self)
     {
         dek(self);
     }
@@ -1042,45 +1042,45 @@ internal unsafe partial class Module1
     [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal ka* AssignVector(ka* self, ka* _Right)
     {
-        del((std.ll*)self, (std.ll*)_Right);
+        del((std.vector<int>*)self, (std.vector<int>*)_Right);
         return self;
     }
 
-    static internal boost.exception_detail.error_info_container* GetInfoContainer(boost.exception_detail.nq* self)
+    static internal boost.exception_detail.error_info_container* GetInfoContainer(boost.exception_detail.refcount_ptr* self)
     {
         return *(boost.exception_detail.error_info_container**)self;
     }
 
-    static internal boost.exception_detail.nq* CopyInfoContainerRef(boost.exception_detail.nq* self, boost.exception_detail.nq* x)
+    static internal boost.exception_detail.refcount_ptr* CopyInfoContainerRef(boost.exception_detail.refcount_ptr* self, boost.exception_detail.refcount_ptr* x)
     {
         adopt(self, *(boost.exception_detail.error_info_container**)x);
         return self;
     }
 
-    static internal boost.exception_detail.nq* ResetInfoContainerRef(boost.exception_detail.nq* self)
+    static internal boost.exception_detail.refcount_ptr* ResetInfoContainerRef(boost.exception_detail.refcount_ptr* self)
     {
         *(boost.exception_detail.error_info_container**)self = null;
         return self;
     }
 
-    static internal sbyte* ReleaseBuffer(msclr.interop.details.nr* self)
+    static internal sbyte* ReleaseBuffer(msclr.interop.details.char_buffer* self)
     {
         sbyte* m_ptr = self->m_ptr;
         self->m_ptr = null;
         return m_ptr;
     }
 
-    static internal sbyte* GetBuffer(msclr.interop.details.nr* self)
+    static internal sbyte* GetBuffer(msclr.interop.details.char_buffer* self)
     {
         return self->m_ptr;
     }
 
-    static internal void FreeBuffer(msclr.interop.details.nr* self)
+    static internal void FreeBuffer(msclr.interop.details.char_buffer* self)
     {
         DeleteArray(self->m_ptr);
     }
 
-    static internal msclr.interop.details.nr* AllocateBuffer(msclr.interop.details.nr* self, ulong _size)
+    static internal msclr.interop.details.char_buffer* AllocateBuffer(msclr.interop.details.char_buffer* self, ulong _size)
     {
         self->m_ptr = (sbyte*)NewArray(_size);
         return self;
@@ -1189,7 +1189,7 @@ internal unsafe partial class Module1
     {
     }
 
-    static internal void DestroyRange(std.ll* self, int* _First, int* _Last)
+    static internal void DestroyRange(std.vector<int>* self, int* _First, int* _Last)
     {
     }
 
@@ -1201,7 +1201,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The string header sits 24 bytes before the character pointer that self holds.
     /// </summary>
-    static internal ATL.CStringData* GetStringData(ATL.mp* self)
+    static internal ATL.CStringData* GetStringData(ATL.CSimpleStringT* self)
     {
         return (ATL.CStringData*)(*(long*)self - 24L);
     }
@@ -1261,7 +1261,7 @@ internal unsafe partial class Module1
         return (std.qz*)self;
     }
 
-    static internal ulong MaxSize(std.ll* self)
+    static internal ulong MaxSize(std.vector<int>* self)
     {
         return 4611686018427387903UL;
     }

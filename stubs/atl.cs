@@ -19,7 +19,7 @@ namespace ATL
     internal unsafe struct CStringData { internal IAtlStringMgr* pStringMgr; internal int nDataLength, nAllocLength; internal long nRefs; }
     internal unsafe struct CNilStringData { internal CStringData data; internal fixed char achNil[2]; }
     internal struct CAtlStringMgr { internal CNilStringData nil; }
-    internal unsafe struct mp { internal char* m_pszData; }
+    internal unsafe struct CSimpleStringT { internal char* m_pszData; }
     internal struct CAtlReleaseManagedClassFactories { }
     internal struct re { }
     internal struct rg { }

@@ -1,11 +1,10 @@
 // Stand-in for the boost pieces the converter was built on: shared_ptr and its count, error_code,
 // the exception info container and a container allocator.
 using System.Runtime.InteropServices;
-using tps.ie;
 
 namespace boost
 {
-    internal unsafe struct cq { internal DexBreakline* px; internal detail.shared_count pn; }
+    internal unsafe struct shared_ptr<T> where T : unmanaged { internal T* px; internal detail.shared_count pn; }
 
     namespace detail
     {
@@ -29,7 +28,7 @@ namespace boost
     namespace exception_detail
     {
         internal struct error_info_container { internal int count_; }
-        internal unsafe struct nq { internal error_info_container* px_; }
+        internal unsafe struct refcount_ptr { internal error_info_container* px_; }
     }
 
     namespace container
@@ -59,7 +58,7 @@ namespace icm
             }
         }
 
-        internal static void adopt(boost.exception_detail.nq* self, boost.exception_detail.error_info_container* container)
+        internal static void adopt(boost.exception_detail.refcount_ptr* self, boost.exception_detail.error_info_container* container)
         {
             self->px_ = container;
             if (container != null)

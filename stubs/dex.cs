@@ -31,8 +31,8 @@ namespace tps
 
 namespace tps.ie
 {
-    internal struct TObjIds { internal std.ll ids; }
-    internal struct ka { internal std.ll ids; }
+    internal struct TObjIds { internal std.vector<int> ids; }
+    internal struct ka { internal std.vector<int> ids; }
     internal struct AlntElementFlags { internal int m_flags; }
     internal struct CGenericSegment { internal TObjIds objIds; }
     internal struct CGenericIp { internal CGenericSegment segment; }
@@ -85,7 +85,7 @@ namespace tps.ie
     internal unsafe struct DexDataset
     {
         internal std.ct longSections;
-        internal boost.cq* breaklines;
+        internal boost.shared_ptr<DexBreakline>* breaklines;
         internal long breaklineCount;
         internal C2dPos* points;
         internal long pointCount;
@@ -102,7 +102,7 @@ namespace tps.ie
         internal static DexParsersLoader* Load(string file)
         {
             var sections = new List<nint>();
-            var breaklines = new List<boost.cq>();
+            var breaklines = new List<boost.shared_ptr<DexBreakline>>();
             var points = new List<C2dPos>();
             foreach (string line in file == null ? [] : File.ReadLines(file))
             {
@@ -127,7 +127,7 @@ namespace tps.ie
                         }
                         breakline->points = icm.UtilityNative.Copy(positions);
                         breakline->count = positions.Count;
-                        breaklines.Add(new boost.cq { px = breakline });
+                        breaklines.Add(new boost.shared_ptr<DexBreakline> { px = breakline });
                         break;
                     case ["point", var x, var y]:
                         points.Add(Pos(x, y));

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace msclr.interop.details
 {
-    internal unsafe struct nr { internal sbyte* m_ptr; }
+    internal unsafe struct char_buffer { internal sbyte* m_ptr; }
 }
 
 namespace icm

@@ -7,7 +7,7 @@ using tps.ie;
 namespace std
 {
     internal unsafe struct ct { internal DexLongSection** _Myfirst, _Mylast, _Myend; }
-    internal unsafe struct ll { internal int* _Myfirst, _Mylast, _Myend; }
+    internal unsafe struct vector<T> where T : unmanaged { internal T* _Myfirst, _Mylast, _Myend; }
     internal unsafe struct _Container_base12 { internal _Container_proxy* _Myproxy; }
     internal unsafe struct _Iterator_base12 { internal _Container_proxy* _Myproxy; }
     internal struct _Container_proxy { }
@@ -49,7 +49,7 @@ namespace icm
         /// <summary>
         /// Gives self its own copy of the ints that other holds.
         /// </summary>
-        internal static void del(std.ll* self, std.ll* other)
+        internal static void del(std.vector<int>* self, std.vector<int>* other)
         {
             long count = other->_Mylast - other->_Myfirst;
             int* first = (int*)tps_operator_new((ulong)count * 4UL);
@@ -59,7 +59,7 @@ namespace icm
             self->_Mylast = self->_Myend = first + count;
         }
 
-        internal static void dek(std.ll* self)
+        internal static void dek(std.vector<int>* self)
         {
             tps_operator_delete(self->_Myfirst);
             *self = default;

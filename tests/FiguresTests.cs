@@ -33,7 +33,7 @@ public unsafe class FiguresTests
     public void AssignedObjectIdsAreOwnCopyUntilDestroyed()
     {
         int* ids = stackalloc int[] { 7, 8 };
-        var source = new TObjIds { ids = new std.ll { _Myfirst = ids, _Mylast = ids + 2, _Myend = ids + 2 } };
+        var source = new TObjIds { ids = new std.vector<int> { _Myfirst = ids, _Mylast = ids + 2, _Myend = ids + 2 } };
         var copy = new TObjIds();
         Module1.AssignVector(&copy, &source);
         ids[0] = 9;
@@ -60,7 +60,7 @@ public unsafe class FiguresTests
         embeded.alignment.ips = (CGenericIp*)icm.UtilityNative.tps_operator_new((ulong)sizeof(CGenericIp));
         embeded.alignment.count = 1;
         int id = 5;
-        var ids = new TObjIds { ids = new std.ll { _Myfirst = &id, _Mylast = &id + 1 } };
+        var ids = new TObjIds { ids = new std.vector<int> { _Myfirst = &id, _Mylast = &id + 1 } };
         embeded.alignment.ips[0] = new CGenericIp();
         Module1.AssignVector(&embeded.alignment.ips[0].segment.objIds, &ids);
         Module1.Destroy(&embeded);

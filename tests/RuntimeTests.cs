@@ -37,7 +37,7 @@ public unsafe class RuntimeTests
             Assert.Throws<ArgumentException>(() => Module1.CopyChars(dst, 2, source, 3));
             Assert.Equal('x', dst[0]);
         }
-        var buffer = new msclr.interop.details.nr();
+        var buffer = new msclr.interop.details.char_buffer();
         Module1.AllocateBuffer(&buffer, 4);
         sbyte* held = Module1.GetBuffer(&buffer);
         Assert.True(held != null && Module1.ReleaseBuffer(&buffer) == held && buffer.m_ptr == null);
@@ -111,7 +111,7 @@ public unsafe class RuntimeTests
         Module1.ReleaseCount(&second);
         Assert.True(counted->px == null && counted->weak_count_ == 1);
         var container = new boost.exception_detail.error_info_container { count_ = 1 };
-        boost.exception_detail.nq source = new() { px_ = &container }, copy;
+        boost.exception_detail.refcount_ptr source = new() { px_ = &container }, copy;
         Module1.CopyInfoContainerRef(&copy, &source);
         Assert.True(Module1.GetInfoContainer(&copy) == &container && container.count_ == 2);
         Assert.True(Module1.ResetInfoContainerRef(&copy)->px_ == null);
@@ -150,7 +150,7 @@ public unsafe class RuntimeTests
             Assert.True(variant.v.bstrVal != bstr.m_str && new string(variant.v.bstrVal, 0, 3) == "a\0b");
         }
         var data = new ATL.CNilStringData();
-        var str = new ATL.mp { m_pszData = (char*)((byte*)&data + 24) };
+        var str = new ATL.CSimpleStringT { m_pszData = (char*)((byte*)&data + 24) };
         Assert.True(Module1.GetStringData(&str) == &data.data);
         var manager = new ATL.CAtlStringMgr();
         Module1.SetStringManager(&data, Module1.GetStringManager(&manager));
