@@ -23,7 +23,7 @@ internal unsafe partial class Module1
     /// </summary>
     static internal string toGCString(tps_text.cs* str)
     {
-        char* ch1 = dxg(str);
+        char* ch1 = GetChars(str);
         char* ch0 = ch1;
         return ch1 != null ? new string(ch0) : null;
     }
@@ -34,8 +34,8 @@ internal unsafe partial class Module1
     /// </summary>
     static internal string createName(string defName)
     {
-        ++anj;
-        return String.Format("{0}{1}", defName, anj);
+        ++nameCounter;
+        return String.Format("{0}{1}", defName, nameCounter);
     }
 
     /// <summary>
@@ -106,7 +106,7 @@ internal unsafe partial class Module1
 
     static internal void Destroy(Embeded* self)
     {
-        dtn((DexVerticalAlignment*)self);
+        DestroyAlignment((DexVerticalAlignment*)self);
     }
 
     static internal DexBreakline* BreaklinePtr(boost.shared_ptr<DexBreakline>* self)
@@ -166,7 +166,7 @@ internal unsafe partial class Module1
     /// </summary>
     static internal void SetCurveRadius(DexCurve* fig, DexCurve.ECurveDataType type, double radius)
     {
-        dul(fig, type, IsValidValue(radius) ? System.Math.Abs(radius) : 0.0);
+        SetCurveValue(fig, type, IsValidValue(radius) ? System.Math.Abs(radius) : 0.0);
     }
 
     /// <summary>
@@ -175,7 +175,7 @@ internal unsafe partial class Module1
     /// </summary>
     static internal void SetSpiralRadius(DexSpiral* fig, DexSpiral.ESpiralDataType type, double radius)
     {
-        dua(fig, type, IsValidValue(radius) ? System.Math.Abs(radius) : 0.0);
+        SetSpiralValue(fig, type, IsValidValue(radius) ? System.Math.Abs(radius) : 0.0);
     }
 
     static internal tps_mem.cy* Identity(tps_mem.cy* self)
@@ -216,7 +216,7 @@ internal unsafe partial class Module1
 
     static internal void ConstructBreakline(tps_mem.cy* _Al, DexBreakline* _Ptr, DexBreakline.EDexBreaklineType* arg)
     {
-        cqt(_Al, _Ptr, arg);
+        InitBreakline(_Al, _Ptr, arg);
     }
 
     static internal boost.detail.sp_any_pointer* ConstructAnyPointer(boost.detail.sp_any_pointer* self, boost.shared_ptr<DexBreakline>* other)
@@ -249,7 +249,7 @@ internal unsafe partial class Module1
 
     static internal void ConstructBreakline(std.bc unused, tps_mem.cy* _Al, DexBreakline* _Ptr, DexBreakline.EDexBreaklineType* arg)
     {
-        cqt(_Al, _Ptr, arg);
+        InitBreakline(_Al, _Ptr, arg);
     }
 
     /// <summary>
@@ -621,7 +621,7 @@ internal unsafe partial class Module1
     static internal DexDrawDictionary* CreateDrawDictionary(icm.Controller controller, DexParsersLoader* loc_loader)
     {
         System.Collections.Generic.Dictionary<string, Layer> dictionary = controller.importTable();
-        DexDrawDictionary* result = fjo(dxh(loc_loader));
+        DexDrawDictionary* result = NewDrawDictionary(GetDataset(loc_loader));
         foreach (System.Collections.Generic.KeyValuePair<string, Layer> current in dictionary)
         {
             Layer value = current.Value;
@@ -631,14 +631,14 @@ internal unsafe partial class Module1
                 {
                     // Only the first default-level layer is added. Later ones find the slot
                     // already set and are dropped, so the default level is never listed twice.
-                    if (dqu(result) == null)
+                    if (GetDefaultDraw(result) == null)
                     {
-                        dza(result, cuf(value));
+                        AddDraw(result, NewDraw(value));
                     }
                 }
                 else
                 {
-                    dza(result, cuf(value));
+                    AddDraw(result, NewDraw(value));
                 }
             }
         }
@@ -899,7 +899,7 @@ internal unsafe partial class Module1
 
     static internal void RegisterReleaseFactories()
     {
-        _atexit_m((delegate*<void>)&czc);
+        _atexit_m((delegate*<void>)&ReleaseClassFactories);
     }
 
     static internal void SetStringManager(ATL.CNilStringData* self, ATL.IAtlStringMgr* pMgr)
@@ -922,13 +922,13 @@ internal unsafe partial class Module1
 
     static internal ATL.ATLImplementationDetails.CAtlStringMgrStaticInitializer* ConstructStringMgrInitializer(ATL.ATLImplementationDetails.CAtlStringMgrStaticInitializer* self)
     {
-        czw();
+        CreateStringManager();
         return self;
     }
 
     static internal void InitializeStringManager()
     {
-        czw();
+        CreateStringManager();
     }
 
     [System.Runtime.CompilerServices.SpecialNameAttribute]
@@ -976,7 +976,7 @@ internal unsafe partial class Module1
     [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal CTpsStringUtf8* AssignString(CTpsStringUtf8* self, CTpsStringUtf8* stringSrc)
     {
-        eaf((tps_text.lr*)self, (tps_text.lr*)stringSrc);
+        AssignUtf8((tps_text.lr*)self, (tps_text.lr*)stringSrc);
         return self;
     }
 
@@ -1015,18 +1015,18 @@ internal unsafe partial class Module1
     [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal TObjIds* AssignVector(TObjIds* self, TObjIds* aOther)
     {
-        del((std.vector<int>*)self, (std.vector<int>*)aOther);
+        CopyVector((std.vector<int>*)self, (std.vector<int>*)aOther);
         return self;
     }
 
     static internal void DestroyVector(ka* self)
     {
-        dek((std.vector<int>*)self);
+        FreeVector((std.vector<int>*)self);
     }
 
     static internal void Destroy(CGenericIp* self)
     {
-        eac((CGenericSegment*)self);
+        DestroySegment((CGenericSegment*)self);
     }
 
     static internal int ErrorValue(boost.system.error_code* self)
@@ -1036,13 +1036,13 @@ internal unsafe partial class Module1
 
     static internal void DestroyVector(std.vector<int>* self)
     {
-        dek(self);
+        FreeVector(self);
     }
 
     [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal ka* AssignVector(ka* self, ka* _Right)
     {
-        del((std.vector<int>*)self, (std.vector<int>*)_Right);
+        CopyVector((std.vector<int>*)self, (std.vector<int>*)_Right);
         return self;
     }
 
@@ -1088,7 +1088,7 @@ internal unsafe partial class Module1
 
     static internal std.hw* CopyAllocator(std.hw* self, std.hw* _Right)
     {
-        return dec(self, _Right);
+        return ConstructAllocatorCopy(self, _Right);
     }
 
     static internal void Destroy(std.ot* self)

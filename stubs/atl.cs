@@ -47,7 +47,7 @@ namespace icm
     internal static unsafe partial class UtilityNative
     {
         /// <summary>
-        /// The module's class factories, released by the exit routine czc.
+        /// The module's class factories, released by the exit routine ReleaseClassFactories.
         /// </summary>
         internal static readonly List<IDisposable> classFactories = new List<IDisposable>();
 
@@ -61,7 +61,7 @@ namespace icm
         /// <summary>
         /// Builds the one static string manager, whose nil string points back to it.
         /// </summary>
-        internal static void czw()
+        internal static void CreateStringManager()
         {
             if (stringManager == null)
             {
@@ -70,7 +70,7 @@ namespace icm
             }
         }
 
-        internal static void czc()
+        internal static void ReleaseClassFactories()
         {
             foreach (IDisposable factory in classFactories)
             {

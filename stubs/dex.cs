@@ -119,7 +119,7 @@ namespace tps.ie
                     case ["breakline", var type, .. var xy] when xy.Length >= 2 && xy.Length % 2 == 0:
                         DexBreakline.EDexBreaklineType breaklineType = TypeOf<DexBreakline.EDexBreaklineType>(type);
                         DexBreakline* breakline = icm.UtilityNative.New<DexBreakline>();
-                        icm.UtilityNative.cqt(null, breakline, &breaklineType);
+                        icm.UtilityNative.InitBreakline(null, breakline, &breaklineType);
                         var positions = new List<C2dPos>();
                         for (int i = 0; i < xy.Length; i += 2)
                         {
@@ -197,12 +197,12 @@ namespace icm
             NativeMemory.Free(p);
         }
 
-        internal static char* dxg(tps_text.cs* text)
+        internal static char* GetChars(tps_text.cs* text)
         {
             return text != null ? text->chars : null;
         }
 
-        internal static void eaf(tps_text.lr* self, tps_text.lr* src)
+        internal static void AssignUtf8(tps_text.lr* self, tps_text.lr* src)
         {
             byte* bytes = (byte*)tps_operator_new((ulong)src->length + 1UL);
             Buffer.MemoryCopy(src->bytes, bytes, src->length, src->length);
@@ -212,43 +212,43 @@ namespace icm
             self->length = src->length;
         }
 
-        internal static void dul(DexCurve* fig, DexCurve.ECurveDataType type, double value)
+        internal static void SetCurveValue(DexCurve* fig, DexCurve.ECurveDataType type, double value)
         {
             fig->values[(int)type] = value;
         }
 
-        internal static void dua(DexSpiral* fig, DexSpiral.ESpiralDataType type, double value)
+        internal static void SetSpiralValue(DexSpiral* fig, DexSpiral.ESpiralDataType type, double value)
         {
             fig->values[(int)type] = value;
         }
 
-        internal static void cqt(tps_mem.cy* al, DexBreakline* p, DexBreakline.EDexBreaklineType* type)
+        internal static void InitBreakline(tps_mem.cy* al, DexBreakline* p, DexBreakline.EDexBreaklineType* type)
         {
             *p = new DexBreakline { type = *type };
         }
 
-        internal static void eac(CGenericSegment* segment)
+        internal static void DestroySegment(CGenericSegment* segment)
         {
-            dek(&segment->objIds.ids);
+            FreeVector(&segment->objIds.ids);
         }
 
-        internal static void dtn(DexVerticalAlignment* alignment)
+        internal static void DestroyAlignment(DexVerticalAlignment* alignment)
         {
             for (long i = 0; i < alignment->count; i++)
             {
-                eac(&alignment->ips[i].segment);
+                DestroySegment(&alignment->ips[i].segment);
             }
             tps_operator_delete(alignment->ips);
             alignment->ips = null;
             alignment->count = 0;
         }
 
-        internal static DexDataset* dxh(DexParsersLoader* loader)
+        internal static DexDataset* GetDataset(DexParsersLoader* loader)
         {
             return loader->dataset;
         }
 
-        internal static DexDrawDictionary* fjo(DexDataset* ds)
+        internal static DexDrawDictionary* NewDrawDictionary(DexDataset* ds)
         {
             DexDrawDictionary* dict = New<DexDrawDictionary>();
             dict->dataset = ds;
@@ -256,7 +256,7 @@ namespace icm
             return dict;
         }
 
-        internal static void dza(DexDrawDictionary* dict, DexDraw* draw)
+        internal static void AddDraw(DexDrawDictionary* dict, DexDraw* draw)
         {
             DexDraw** last = &dict->first;
             while (*last != null)
@@ -271,12 +271,12 @@ namespace icm
             }
         }
 
-        internal static DexDraw* dqu(DexDrawDictionary* dict)
+        internal static DexDraw* GetDefaultDraw(DexDrawDictionary* dict)
         {
             return dict->defaultDraw;
         }
 
-        internal static int dxx(DexDrawDictionary* dict)
+        internal static int GetDrawCount(DexDrawDictionary* dict)
         {
             return dict->count;
         }

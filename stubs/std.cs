@@ -49,7 +49,7 @@ namespace icm
         /// <summary>
         /// Gives self its own copy of the ints that other holds.
         /// </summary>
-        internal static void del(std.vector<int>* self, std.vector<int>* other)
+        internal static void CopyVector(std.vector<int>* self, std.vector<int>* other)
         {
             long count = other->_Mylast - other->_Myfirst;
             int* first = (int*)tps_operator_new((ulong)count * 4UL);
@@ -59,13 +59,13 @@ namespace icm
             self->_Mylast = self->_Myend = first + count;
         }
 
-        internal static void dek(std.vector<int>* self)
+        internal static void FreeVector(std.vector<int>* self)
         {
             tps_operator_delete(self->_Myfirst);
             *self = default;
         }
 
-        internal static std.hw* dec(std.hw* self, std.hw* other)
+        internal static std.hw* ConstructAllocatorCopy(std.hw* self, std.hw* other)
         {
             return self;
         }

@@ -84,7 +84,7 @@ public unsafe class FiguresTests
     [Fact]
     public void CreateNameCountsAcrossPrefixes()
     {
-        icm.UtilityNative.anj = 0;
+        icm.UtilityNative.nameCounter = 0;
         Assert.Equal(("Road1", "Road2", "Lane3"), (Module1.createName("Road"), Module1.createName("Road"), Module1.createName("Lane")));
     }
 

@@ -10,7 +10,7 @@ internal static unsafe partial class UtilityNative
     /// <summary>
     /// The counter of Module1.createName.
     /// </summary>
-    internal static int anj;
+    internal static int nameCounter;
 
     internal static int bip, bov;
 
@@ -18,7 +18,7 @@ internal static unsafe partial class UtilityNative
     /// A new draw entry for the layer: its name, the level of its first present symbology (0 when
     /// none) and whether it uses the default level.
     /// </summary>
-    internal static DexDraw* cuf(layer.Layer lay)
+    internal static DexDraw* NewDraw(layer.Layer lay)
     {
         DexDraw* draw = New<DexDraw>();
         draw->name = Text(lay.Name);

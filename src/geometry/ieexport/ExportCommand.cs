@@ -12,7 +12,7 @@ internal sealed unsafe class ExportCommand(string file) : handler.Command
 {
     internal override void op_FunctionCall()
     {
-        DexDataset* ds = dxh(DexParsersLoader.Load(file));
+        DexDataset* ds = GetDataset(DexParsersLoader.Load(file));
         var items = new List<IExportItem>();
         Module1.ExtractRoads(items, ds);
         Module1.ExtractSurfaces(items, ds);

@@ -15,8 +15,8 @@ internal sealed unsafe class ImportCommand(string file) : handler.Command
         DexDrawDictionary* dict = Module1.CreateDrawDictionary(controller, DexParsersLoader.Load(null));
         for (DexDraw* draw = dict->first; draw != null; draw = draw->next)
         {
-            Console.WriteLine($"draw {Module1.toGCString(&draw->name)} {draw->level}{(draw == dqu(dict) ? " default" : "")}");
+            Console.WriteLine($"draw {Module1.toGCString(&draw->name)} {draw->level}{(draw == GetDefaultDraw(dict) ? " default" : "")}");
         }
-        Console.WriteLine($"count {dxx(dict)}");
+        Console.WriteLine($"count {GetDrawCount(dict)}");
     }
 }
