@@ -21,7 +21,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// A null text pointer gives null, not an empty string.
     /// </summary>
-    static internal string toGCString(tps_text.cs* str)
+    static internal string toGCString(tps_text.WideString* str)
     {
         char* ch1 = GetChars(str);
         char* ch0 = ch1;
@@ -118,7 +118,7 @@ internal unsafe partial class Module1
     /// Each element is an 8-byte pointer, so position 3 is 24 bytes past the start of the buffer
     /// that self points to.
     /// </summary>
-    static internal DexLongSection** LongSectionAt(std.ct* self, ulong _Pos)
+    static internal DexLongSection** LongSectionAt(std.LongSectionVector* self, ulong _Pos)
     {
         return (DexLongSection**)((long)(_Pos * 8UL) + *(long*)self);
     }
@@ -976,7 +976,7 @@ internal unsafe partial class Module1
     [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal CTpsStringUtf8* AssignString(CTpsStringUtf8* self, CTpsStringUtf8* stringSrc)
     {
-        AssignUtf8((tps_text.lr*)self, (tps_text.lr*)stringSrc);
+        AssignUtf8((tps_text.Utf8String*)self, (tps_text.Utf8String*)stringSrc);
         return self;
     }
 

@@ -11,8 +11,8 @@ using tps.ie;
 
 namespace tps_text
 {
-    internal unsafe struct cs { internal char* chars; }
-    internal unsafe struct lr { internal byte* bytes; internal long length; }
+    internal unsafe struct WideString { internal char* chars; }
+    internal unsafe struct Utf8String { internal byte* bytes; internal long length; }
 }
 
 namespace tps_mem
@@ -54,7 +54,7 @@ namespace tps.ie
     internal struct DexLongSection
     {
         internal enum ELSType { Design, Existing }
-        internal tps_text.cs name;
+        internal tps_text.WideString name;
         internal ELSType type;
     }
 
@@ -68,7 +68,7 @@ namespace tps.ie
 
     internal unsafe struct DexDraw
     {
-        internal tps_text.cs name;
+        internal tps_text.WideString name;
         internal uint level;
         internal byte isDefault;
         internal DexDraw* next;
@@ -84,7 +84,7 @@ namespace tps.ie
 
     internal unsafe struct DexDataset
     {
-        internal std.ct longSections;
+        internal std.LongSectionVector longSections;
         internal boost.shared_ptr<DexBreakline>* breaklines;
         internal long breaklineCount;
         internal C2dPos* points;
@@ -179,12 +179,12 @@ namespace icm
         /// <summary>
         /// A native copy of s, ended by a null char.
         /// </summary>
-        internal static tps_text.cs Text(string s)
+        internal static tps_text.WideString Text(string s)
         {
             char* chars = (char*)tps_operator_new((ulong)(s.Length + 1) * 2UL);
             s.AsSpan().CopyTo(new Span<char>(chars, s.Length));
             chars[s.Length] = '\0';
-            return new tps_text.cs { chars = chars };
+            return new tps_text.WideString { chars = chars };
         }
 
         internal static void* tps_operator_new(ulong size)
@@ -197,12 +197,12 @@ namespace icm
             NativeMemory.Free(p);
         }
 
-        internal static char* GetChars(tps_text.cs* text)
+        internal static char* GetChars(tps_text.WideString* text)
         {
             return text != null ? text->chars : null;
         }
 
-        internal static void AssignUtf8(tps_text.lr* self, tps_text.lr* src)
+        internal static void AssignUtf8(tps_text.Utf8String* self, tps_text.Utf8String* src)
         {
             byte* bytes = (byte*)tps_operator_new((ulong)src->length + 1UL);
             Buffer.MemoryCopy(src->bytes, bytes, src->length, src->length);

@@ -6,7 +6,7 @@ using tps.ie;
 
 namespace std
 {
-    internal unsafe struct ct { internal DexLongSection** _Myfirst, _Mylast, _Myend; }
+    internal unsafe struct LongSectionVector { internal DexLongSection** _Myfirst, _Mylast, _Myend; }
     internal unsafe struct vector<T> where T : unmanaged { internal T* _Myfirst, _Mylast, _Myend; }
     internal unsafe struct _Container_base12 { internal _Container_proxy* _Myproxy; }
     internal unsafe struct _Iterator_base12 { internal _Container_proxy* _Myproxy; }

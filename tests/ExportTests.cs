@@ -23,7 +23,7 @@ public unsafe class ExportTests
     [Fact]
     public void MissingTextGivesNull()
     {
-        var empty = new tps_text.cs();
+        var empty = new tps_text.WideString();
         Assert.Null(Module1.toGCString(null));
         Assert.Null(Module1.toGCString(&empty));
     }
