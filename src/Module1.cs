@@ -23,9 +23,8 @@ internal unsafe partial class Module1
     /// </summary>
     static internal string toGCString(tps_text.WideString* str)
     {
-        char* ch1 = GetChars(str);
-        char* ch0 = ch1;
-        return ch1 != null ? new string(ch0) : null;
+        char* chars = GetChars(str);
+        return chars != null ? new string(chars) : null;
     }
 
     /// <summary>
@@ -155,9 +154,7 @@ internal unsafe partial class Module1
 
     static internal string ToManagedString(char* _from_object)
     {
-        char* ch1 = _from_object;
-        char* ch0 = ch1;
-        return ch1 != null ? new string(ch0) : null;
+        return _from_object != null ? new string(_from_object) : null;
     }
 
     /// <summary>
@@ -231,15 +228,6 @@ internal unsafe partial class Module1
 
     static internal void PointerConstruct(boost.shared_ptr<DexBreakline>* ppx, DexBreakline* p)
     {
-        boost.detail.sp_any_pointer x15;
-        boost.detail.sp_any_pointer x14 = default(boost.detail.sp_any_pointer);
-        boost.detail.sp_any_pointer x13;
-        boost.detail.sp_any_pointer x12 = default(boost.detail.sp_any_pointer);
-        boost.detail.sp_any_pointer x11;
-        boost.detail.sp_any_pointer x10 = default(boost.detail.sp_any_pointer);
-        x11 = x10;
-        x13 = x12;
-        x15 = x14;
     }
 
     static internal DexBreakline.EDexBreaklineType* Move(DexBreakline.EDexBreaklineType* _Arg)
@@ -293,8 +281,8 @@ internal unsafe partial class Module1
     /// </summary>
     static internal string ToManagedString(char** _from_object)
     {
-        ulong val = (ulong)*(long*)_from_object;
-        return val != 0UL ? new string((char*)val) : null;
+        char* chars = *_from_object;
+        return chars != null ? new string(chars) : null;
     }
 
     /// <summary>
@@ -661,7 +649,6 @@ internal unsafe partial class Module1
     /// </summary>
     static internal int main(string[] args)
     {
-        int result;
         try
         {
             // Logging is set up before anything else, so that even a failure in session creation
@@ -676,11 +663,9 @@ internal unsafe partial class Module1
         catch (Exception ex)
         {
             icm.Log.Error(string.Format("Error while run program! [{0}]", ex.ToString()));
-            result = 1;
-            return result;
+            return 1;
         }
-        result = 0;
-        return result;
+        return 0;
     }
 
     static internal void DestroyExceptionPtr(std.exception_ptr* self)
@@ -786,13 +771,11 @@ internal unsafe partial class Module1
     /// </summary>
     static internal int InitCriticalSection(ATL.CComCriticalSection* self)
     {
-        uint value;
         int hr = 0;
         if (InitializeCriticalSectionEx((_RTL_CRITICAL_SECTION*)self, 0U, 0U) == 0)
         {
-            value = GetLastError();
-            uint value2 = (int)value > 0 ? (value & 65535U | 2147942400U) : value;
-            hr = (int)value2;
+            uint value = GetLastError();
+            hr = (int)((int)value > 0 ? (value & 65535U | 2147942400U) : value);
         }
         return hr;
     }
