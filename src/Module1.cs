@@ -250,7 +250,7 @@ internal unsafe partial class Module1
 
     static internal void Deallocate(tps_mem.dd* self, boost.detail.de* Ptr, ulong count)
     {
-        tps_operator_delete((void*)Ptr);
+        tps_operator_delete(Ptr);
     }
 
     static internal void Destroy(DexBreakline* other)
@@ -326,17 +326,17 @@ internal unsafe partial class Module1
 
     static internal char* wmemmove(char* _S1, char* _S2, ulong _N)
     {
-        return (char*)memmove((void*)_S1, (void*)_S2, _N * 2UL);
+        return (char*)memmove(_S1, _S2, _N * 2UL);
     }
 
     static internal char* MoveChars(char* _First1, char* _First2, ulong _Count)
     {
-        return (char*)memmove((void*)_First1, (void*)_First2, _Count * 2UL);
+        return (char*)memmove(_First1, _First2, _Count * 2UL);
     }
 
     static internal ulong MaxSize(std.gp* other)
     {
-        return 9223372036854775807UL;
+        return long.MaxValue;
     }
 
     static internal std.gp* GetAllocator(std.gq* self)
@@ -404,7 +404,7 @@ internal unsafe partial class Module1
     static internal ulong CharByteCount(ulong _Count)
     {
         ulong val = _Count * 2UL;
-        val = 9223372036854775807UL >= _Count ? val : ulong.MaxValue;
+        val = long.MaxValue >= _Count ? val : ulong.MaxValue;
         return val;
     }
 
@@ -416,7 +416,7 @@ internal unsafe partial class Module1
     {
         ulong val = _Count * 2UL;
         void* ptr;
-        if (9223372036854775807UL < _Count)
+        if (long.MaxValue < _Count)
         {
             val = ulong.MaxValue;
             ptr = _Allocate_manually_vector_aligned(val);
@@ -670,19 +670,19 @@ internal unsafe partial class Module1
 
     static internal void DestroyExceptionPtr(std.exception_ptr* self)
     {
-        __ExceptionPtrDestroy((void*)self);
+        __ExceptionPtrDestroy(self);
     }
 
     [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal std.exception_ptr* CopyExceptionPtr(std.exception_ptr* self, std.exception_ptr* _Rhs)
     {
-        __ExceptionPtrCopy((void*)self, (void*)_Rhs);
+        __ExceptionPtrCopy(self, _Rhs);
         return self;
     }
 
     static internal sbyte* MoveBytes(sbyte* _First1, sbyte* _First2, ulong _Count)
     {
-        return (sbyte*)memmove((void*)_First1, (void*)_First2, _Count);
+        return (sbyte*)memmove(_First1, _First2, _Count);
     }
 
     static internal void AssignByte(sbyte* _Left, sbyte* _Right)
@@ -742,7 +742,7 @@ internal unsafe partial class Module1
     static internal int MultiplyUInt(uint* piResult, uint iLeft, uint iRight)
     {
         ulong num = (ulong)iLeft * (ulong)iRight;
-        if (num > 4294967295UL)
+        if (num > uint.MaxValue)
         {
             return -2147024362;
         }
@@ -1121,7 +1121,7 @@ internal unsafe partial class Module1
 
     static internal ulong MaxSize(std.hw* self)
     {
-        return 9223372036854775807UL;
+        return long.MaxValue;
     }
 
     static internal sbyte* AllocateBytes(std.ps* self, ulong _Count)
@@ -1178,7 +1178,7 @@ internal unsafe partial class Module1
 
     static internal void Deallocate(tps_mem.ql* self, int* Ptr, ulong count)
     {
-        tps_operator_delete((void*)Ptr);
+        tps_operator_delete(Ptr);
     }
 
     /// <summary>
@@ -1265,7 +1265,7 @@ internal unsafe partial class Module1
 
     static internal void CopyChars(char* pchDest, ulong nDestLen, char* pchSrc, int nChars)
     {
-        memcpy_s((void*)pchDest, nDestLen * 2UL, (void*)pchSrc, (ulong)nChars * 2UL);
+        memcpy_s(pchDest, nDestLen * 2UL, pchSrc, (ulong)nChars * 2UL);
     }
 
     static internal std.qz* GetValue(std.qy* self)
