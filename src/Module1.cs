@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
 using tps.ie;
 using tps;
@@ -41,7 +40,6 @@ internal unsafe partial class Module1
     /// The bounds are strict, so a value exactly equal to ±aEpsilon is not zero. With aEpsilon = 0
     /// this always returns false, even for 0.0.
     /// </summary>
-    [return: MarshalAsAttribute(UnmanagedType.U1)]
     static internal bool IsZero(double value, double aEpsilon)
     {
         return value < aEpsilon && value > -aEpsilon;
@@ -51,7 +49,6 @@ internal unsafe partial class Module1
     /// Compares the difference against an open interval: with aEpsilon 0.001, 1.0 and 1.0009 are
     /// equal, but 1.0 and 1.001 are not.
     /// </summary>
-    [return: MarshalAsAttribute(UnmanagedType.U1)]
     static internal bool IsEqual(double firstValue, double secondValue, double aEpsilon)
     {
         return (firstValue - secondValue) < aEpsilon && (firstValue - secondValue) > -aEpsilon;
@@ -61,7 +58,6 @@ internal unsafe partial class Module1
     /// A value counts as valid unless it lies within 1e-12 of double.MaxValue or is exactly the
     /// smallest normal double. Both of those act as "no value" markers.
     /// </summary>
-    [return: MarshalAsAttribute(UnmanagedType.U1)]
     static internal bool IsValidValue(double val)
     {
         // For values near MaxValue, subtracting a number as small as 1e-12 does not change the
@@ -200,7 +196,6 @@ internal unsafe partial class Module1
         return (void*)self;
     }
 
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal tps_mem.cy* AssignAllocator(tps_mem.cy* self, tps_mem.cy* other)
     {
         return self;
@@ -580,7 +575,6 @@ internal unsafe partial class Module1
     /// point, polyline, area, is on level 64. Only that first match decides. A layer with no level
     /// on any symbology is never default.
     /// </summary>
-    [return: MarshalAsAttribute(UnmanagedType.U1)]
     static internal bool UsesDefaultLevel(layer.Layer lay)
     {
         Level level = GetLevel(lay.PointSymb);
@@ -673,7 +667,6 @@ internal unsafe partial class Module1
         __ExceptionPtrDestroy(self);
     }
 
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal std.exception_ptr* CopyExceptionPtr(std.exception_ptr* self, std.exception_ptr* _Rhs)
     {
         __ExceptionPtrCopy(self, _Rhs);
@@ -694,7 +687,6 @@ internal unsafe partial class Module1
     /// A copied container never shares the source's proxy, because that proxy belongs to the source
     /// alone.
     /// </summary>
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal std._Container_base12* CopyContainerBase(std._Container_base12* self, std._Container_base12* other)
     {
         self->_Myproxy = null;
@@ -729,7 +721,6 @@ internal unsafe partial class Module1
         return (int)result;
     }
 
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal std.ik* Assign(std.ik* self, std.ik* other)
     {
         return self;
@@ -815,7 +806,6 @@ internal unsafe partial class Module1
         return SysAllocStringByteLen((sbyte*)str, SysStringByteLen(str));
     }
 
-    [return: MarshalAsAttribute(UnmanagedType.U1)]
     static internal bool IsBstrEmpty(ATL.CComBSTR* self)
     {
         return self->m_str == null;
@@ -830,7 +820,6 @@ internal unsafe partial class Module1
     /// Ownership moves: the source is cleared before the handle lands in self, so only one holder
     /// ever closes it. Any handle self held before is overwritten without being closed.
     /// </summary>
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal ATL.CHandle* MoveHandle(ATL.CHandle* self, ATL.CHandle* h)
     {
         void* m_h = h->m_h;
@@ -914,7 +903,6 @@ internal unsafe partial class Module1
         CreateStringManager();
     }
 
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal ATL.CFileTimeSpan* AssignFileTimeSpan(ATL.CFileTimeSpan* self, ATL.CFileTimeSpan* span)
     {
         *(long*)self = *(long*)span;
@@ -925,7 +913,6 @@ internal unsafe partial class Module1
     /// The handle is read before h is cleared, so when self and h are the same object the handle
     /// survives the move.
     /// </summary>
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal ATL.CEvent* MoveHandle(ATL.CEvent* self, ATL.CEvent* h)
     {
         void* m_h = *(void**)h;
@@ -934,7 +921,6 @@ internal unsafe partial class Module1
         return self;
     }
 
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal ATL.CMutex* MoveHandle(ATL.CMutex* self, ATL.CMutex* h)
     {
         void* m_h = *(void**)h;
@@ -943,7 +929,6 @@ internal unsafe partial class Module1
         return self;
     }
 
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal ATL.CSemaphore* MoveHandle(ATL.CSemaphore* self, ATL.CSemaphore* h)
     {
         void* m_h = *(void**)h;
@@ -956,14 +941,12 @@ internal unsafe partial class Module1
     {
     }
 
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal CTpsStringUtf8* AssignString(CTpsStringUtf8* self, CTpsStringUtf8* stringSrc)
     {
         AssignUtf8((tps_text.Utf8String*)self, (tps_text.Utf8String*)stringSrc);
         return self;
     }
 
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal boost.container.js* Assign(boost.container.js* self, boost.container.js* other)
     {
         return self;
@@ -995,7 +978,6 @@ internal unsafe partial class Module1
         self->m_flags = (int)flags;
     }
 
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal TObjIds* AssignVector(TObjIds* self, TObjIds* aOther)
     {
         CopyVector((std.vector<int>*)self, (std.vector<int>*)aOther);
@@ -1022,7 +1004,6 @@ internal unsafe partial class Module1
         FreeVector(self);
     }
 
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal ka* AssignVector(ka* self, ka* _Right)
     {
         CopyVector((std.vector<int>*)self, (std.vector<int>*)_Right);
@@ -1283,7 +1264,6 @@ internal unsafe partial class Module1
         return 4611686018427387903UL;
     }
 
-    [System.Runtime.CompilerServices.SpecialNameAttribute]
     static internal tps_mem.ql* AssignAllocator(tps_mem.ql* self, tps_mem.ql* other)
     {
         return self;
