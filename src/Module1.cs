@@ -22,8 +22,7 @@ internal unsafe partial class Module1
     /// </summary>
     static internal string toGCString(tps_text.WideString* str)
     {
-        char* chars = GetChars(str);
-        return chars != null ? new string(chars) : null;
+        return ToManagedString(GetChars(str));
     }
 
     /// <summary>
@@ -276,8 +275,7 @@ internal unsafe partial class Module1
     /// </summary>
     static internal string ToManagedString(char** _from_object)
     {
-        char* chars = *_from_object;
-        return chars != null ? new string(chars) : null;
+        return ToManagedString(*_from_object);
     }
 
     /// <summary>
@@ -765,8 +763,7 @@ internal unsafe partial class Module1
         int hr = 0;
         if (InitializeCriticalSectionEx((_RTL_CRITICAL_SECTION*)self, 0U, 0U) == 0)
         {
-            uint value = GetLastError();
-            hr = (int)((int)value > 0 ? (value & 65535U | 2147942400U) : value);
+            hr = HRESULT_FROM_WIN32(GetLastError());
         }
         return hr;
     }
